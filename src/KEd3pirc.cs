@@ -62,8 +62,7 @@ namespace KEd3pircBD
         /// with the saved payload, because the contract requires a session and a new channel starts
         /// without one. Set_Appserver and ProgramLogin must already have run, or this replays null
         /// values. A nonzero login result is raised as a COMException carrying the server's error
-        /// text. The timeout path of ProgramLogin returns 0, so here it counts as a successful
-        /// login.
+        /// text. The timeout path of ProgramLogin returns -1, so a timeout is raised with its text.
         /// </summary>
         private void InicializaServer()
         {
@@ -78,7 +77,7 @@ namespace KEd3pircBD
         #region Midas.IAppServer Members
 
         /// <summary>
-        /// Only replaces the channel reference. Any existing channel is not closed here.
+        /// Aborts any existing channel, then replaces the channel reference.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -88,6 +87,9 @@ namespace KEd3pircBD
             ServiceWrapper<IKEd3pircWCF> proxy;
 
             proxy = new ServiceWrapper<IKEd3pircWCF>(valueA, valueB);
+
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             this.com = proxy.Channel;
         }
@@ -369,7 +371,7 @@ namespace KEd3pircBD
             catch (System.TimeoutException ex) {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex) { throw new COMException(ex.Message); }
         }
@@ -580,7 +582,7 @@ namespace KEd3pircBD
             {
                 pDataOut = 0;
                 pStError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {   

@@ -52,6 +52,21 @@ namespace KEd3pircBD.Tests
             Assert.Equal(0, com.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
         }
 
+        /// <summary>
+        /// A KEd3pirc logged in to a server that has since closed: its next call times out.
+        /// </summary>
+        private static KEd3pirc ServidorCerrado()
+        {
+            ServidorFixture otro = new ServidorFixture();
+            KEd3pirc cerrado = new KEd3pirc();
+            cerrado.Set_Appserver("127.0.0.1", otro.Puerto);
+            object datos;
+            string error;
+            Assert.Equal(0, cerrado.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
+            otro.Dispose();
+            return cerrado;
+        }
+
         [Fact]
         public void DisposeClosesTheChannel()
         {
@@ -69,6 +84,8 @@ namespace KEd3pircBD.Tests
             Assert.Equal("ana", ((object[])datos)[0]);
             Assert.Equal(1, com.ProgramLogin(new object[] { "", "clave" }, out datos, out error));
             Assert.Equal("Usuario vacío", error);
+            Assert.Equal(-1, ServidorCerrado().ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -198,6 +215,8 @@ namespace KEd3pircBD.Tests
             Assert.Equal(new object[] { 1, 2 }, datos);
             com.Progreso(new object[] { numero }, out datos, out error);
             Assert.Equal(new object[] { 2, 2 }, datos);
+            Assert.Equal(-1, ServidorCerrado().Procesar(new object[] { "a" }, out datos, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
