@@ -12,7 +12,7 @@ namespace KEd3pircBD
     [Guid("62F77560-F6DD-477B-A5E4-94DA4ABA3F37")]
     [ComVisible(true)]
     public interface IKEd3pirc {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -50,8 +50,8 @@ namespace KEd3pircBD
         /// <summary>
         /// Kept from Set_Appserver so a dropped channel can be rebuilt against the same target.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 		public KEd3pirc()
 		{
@@ -66,7 +66,7 @@ namespace KEd3pircBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
@@ -79,14 +79,14 @@ namespace KEd3pircBD
         /// <summary>
         /// Aborts any existing channel, then replaces the channel reference.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
 
             ServiceWrapper<IKEd3pircWCF> proxy;
 
-            proxy = new ServiceWrapper<IKEd3pircWCF>(valueA, valueB);
+            proxy = new ServiceWrapper<IKEd3pircWCF>(host, port);
 
             if (com != null)
                 ((IClientChannel)com).Abort();
