@@ -466,12 +466,12 @@ namespace KEd3pircBD
         {
             try
             {
-                object[] P_Datos1;
+                object[] P_Datos;
                 // pArrPrograma must be an object[]. A wrong type ends in the general catch with
                 // the exception's type name prefixed.
-                object[] P_Datos = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(P_Datos, pStParams, pStTipUsua, pStCodUsua, out P_Datos1);
-                pDataOUT = P_Datos1;
+                object[] P_Params = (object[])pArrPrograma;
+                com.BuscarPathProgramaArreglo(P_Params, pStParams, pStTipUsua, pStCodUsua, out P_Datos);
+                pDataOUT = P_Datos;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException ex)
@@ -566,12 +566,12 @@ namespace KEd3pircBD
         {
             try
             {
-                object[] ArrayDatosWork = (object[])pDataIn;
+                object[] ArrayDatos = (object[])pDataIn;
 
-                object[] ArrayDatosWork1;
-                int i = com.Procesar(ArrayDatosWork, out ArrayDatosWork1, out pStError);
-                pDataOut = ArrayDatosWork1;
-                return i;
+                object[] ArrayDatosOut;
+                int iRet = com.Procesar(ArrayDatos, out ArrayDatosOut, out pStError);
+                pDataOut = ArrayDatosOut;
+                return iRet;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException ex)
@@ -594,11 +594,11 @@ namespace KEd3pircBD
         {
             try
             {
-                object[] ArrayDatosWork = (object[])pDataIn;
-                object[] ArrayDatosWork1;
-                int i = com.Progreso(ArrayDatosWork, out ArrayDatosWork1, out pStError);
-                pDataOut = ArrayDatosWork1;
-                return i;
+                object[] ArrayDatos = (object[])pDataIn;
+                object[] ArrayDatosOut;
+                int iRet = com.Progreso(ArrayDatos, out ArrayDatosOut, out pStError);
+                pDataOut = ArrayDatosOut;
+                return iRet;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException ex)
