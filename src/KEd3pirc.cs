@@ -84,9 +84,7 @@ namespace KEd3pircBD
             this.g_host = host;
             this.g_port = port;
 
-            ServiceWrapper<IKEd3pircWCF> proxy;
-
-            proxy = new ServiceWrapper<IKEd3pircWCF>(host, port);
+            ServiceWrapper<IKEd3pircWCF> proxy = new ServiceWrapper<IKEd3pircWCF>(host, port);
 
             if (com != null)
                 ((IClientChannel)com).Abort();
@@ -103,10 +101,9 @@ namespace KEd3pircBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obRet;
             try
             {
-                obRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object obRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value so the COM caller receives an empty variant
                 // instead of a null reference.
                 if (obRet == null)
@@ -153,7 +150,7 @@ namespace KEd3pircBD
                 Params = "";
 
             object[] Parametros;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 Parametros = (object[])Params;
             else
             {
@@ -161,10 +158,9 @@ namespace KEd3pircBD
                 Parametros[0] = Params;
             }
 
-            object obRet;
             try
             {
-                obRet = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                object obRet = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
 
                 // The caller's Params is reset to "" after the call. Whatever the service returns
                 // in Parametros is never passed back.
@@ -214,7 +210,7 @@ namespace KEd3pircBD
 
             try
             {
-                return com.AS_DataRequest(ProviderName, (object[])Parametros);
+                return com.AS_DataRequest(ProviderName, Parametros);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -223,7 +219,7 @@ namespace KEd3pircBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, (object[])Parametros);
+                return com.AS_DataRequest(ProviderName, Parametros);
             }
             catch (System.TimeoutException e)
             {
@@ -346,7 +342,6 @@ namespace KEd3pircBD
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
-            int iRet;
             try
             {
                 g_data_in = p_data_in;
@@ -355,19 +350,12 @@ namespace KEd3pircBD
                 object[] ArrayDatos = (object[])p_data_in;
                 object[] ArrayDatosOut;
 
-                iRet = com.ProgramLogin(ArrayDatos, out ArrayDatosOut, out p_txtError);
+                int iRet = com.ProgramLogin(ArrayDatos, out ArrayDatosOut, out p_txtError);
                 p_data_out = ArrayDatosOut;
                 return iRet;
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
-            catch (System.ServiceModel.CommunicationException ex) { 
-
-                // Both branches throw the same exception, so the channel state does not change the
-                // outcome.
-                if(((IClientChannel)com).State != CommunicationState.Opened)                
-                    throw new COMException(ex.Message); 
-                throw new COMException(ex.Message); 
-            }
+            catch (System.ServiceModel.CommunicationException ex) { throw new COMException(ex.Message); }
             catch (System.TimeoutException ex) {
                 p_data_out = 0;
                 p_txtError = ex.Message;
@@ -390,11 +378,10 @@ namespace KEd3pircBD
                 P_Params = new object[1];
                 P_Params[0] = "";
             }
-            int iRet;
             try
             {
                 object[] P_Datos;
-                iRet = com.Generic(P_Params, out P_Datos);
+                int iRet = com.Generic(P_Params, out P_Datos);
                 pDataOUT = P_Datos;
                 return iRet;
             }
@@ -493,8 +480,7 @@ namespace KEd3pircBD
             try
             {
                 object[] P_Params = (object[])pDataIN;
-                int iRet = com.GenerarRMT(P_Params);
-                return iRet;
+                return com.GenerarRMT(P_Params);
             }
             catch (System.ServiceModel.FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException ex)
@@ -538,12 +524,11 @@ namespace KEd3pircBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            int iRet;
             try
             {
                 object[] P_Params = (object[])pDataIN;
                 object[] P_Datos;
-                iRet = com.EjecutarSQL(P_Params, out P_Datos, out pStError);
+                int iRet = com.EjecutarSQL(P_Params, out P_Datos, out pStError);
                 pDataOUT = P_Datos;
                 return iRet;
             }
