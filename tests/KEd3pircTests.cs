@@ -29,20 +29,20 @@ namespace KEd3pircBD.Tests
         }
     }
 
-    public class KEd3pircTests : IClassFixture<ServidorFixture>, IDisposable
+    public class KEd3pircTests : IDisposable
     {
-        private readonly ServidorFixture servidor;
+        private readonly ServidorFixture servidor = new ServidorFixture();
         private readonly KEd3pirc com = new KEd3pirc();
 
-        public KEd3pircTests(ServidorFixture servidor)
+        public KEd3pircTests()
         {
-            this.servidor = servidor;
             com.Set_Appserver("127.0.0.1", servidor.Puerto);
         }
 
         public void Dispose()
         {
             com.Dispose();
+            servidor.Dispose();
         }
 
         private void Ingresar()
